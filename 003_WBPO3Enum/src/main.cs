@@ -20,4 +20,25 @@ namespace WBP_O3.Enum
         IHB,
         PAD
     }
+
+    /// <summary>
+    /// Condition byte of a history record (dataReadAll).
+    /// </summary>
+    public enum DataCondition : byte
+    {
+        /// <summary>
+        /// A reading that carries CBP data.
+        /// </summary>
+        Measured_Anded = 1
+    }
+
+    /// <summary>
+    /// How much CBP raw data dataRead asks for.
+    /// </summary>
+    public enum DataFormat : byte
+    {
+        NoCBPRaw = 0,
+        LowCBPRaw = 1,
+        FullCBPRaw = 3
+    }
 }
