@@ -10,13 +10,6 @@ namespace Tests
     {
         const string TimeReply = "4D 41 00 0A 0C 01 18 05 11 0D 2D 1E 01 2B";
 
-        static WBP_O3.WBP_O3 Connected(FakeO3 device)
-        {
-            var o3 = TestO3.Hid();
-            Assert.True(TestO3.Within(() => o3.Connected));
-            return o3;
-        }
-
         [Fact]
         public void WaitConnectOpensTheDeviceWithTheO3VidPidAndSetsTheBaudRate()
         {
@@ -42,7 +35,7 @@ namespace Tests
         public void TimeReadRoundTripSendsTheFrameAndParsesTheReply()
         {
             using var device = FakeO3.PlugHid(TimeReply);
-            using var o3 = Connected(device);
+            using var o3 = TestO3.ConnectedHid();
             o3.Debug_Print_Send = o3.Debug_Print_Received = o3.Debug_Print_ToStreamBuilder = true;
             Command received = null;
             o3.OnReceived += c => received = c;
@@ -63,7 +56,7 @@ namespace Tests
         public void ReplySplitOverTwoReportsIsJoined()
         {
             using var device = FakeO3.PlugHid("4D 41 00 0A 0C 01 18", "05 11 0D 2D 1E 01 2B");
-            using var o3 = Connected(device);
+            using var o3 = TestO3.ConnectedHid();
 
             Assert.Equal(new DateTime(2024, 5, 17, 13, 45, 30), o3.SendMessage(SendMessage.ToCommand.timeRead()).Data);
         }
@@ -72,12 +65,12 @@ namespace Tests
         public void BadChecksumOrSilentDeviceGivesNull()
         {
             using (var device = FakeO3.PlugHid("4D 41 00 0A 0C 01 18 05 11 0D 2D 1E 01 2C"))
-            using (var o3 = Connected(device))
+            using (var o3 = TestO3.ConnectedHid())
             {
                 Assert.Null(o3.SendMessage(SendMessage.ToCommand.timeRead(), 300));
             }
             using (var device = FakeO3.PlugHid())
-            using (var o3 = Connected(device))
+            using (var o3 = TestO3.ConnectedHid())
             {
                 Assert.Null(o3.SendMessage(SendMessage.ToCommand.timeRead(), 300));
                 Assert.Single(device.Requests);
@@ -88,7 +81,7 @@ namespace Tests
         public void NackReplyGivesNackCommand()
         {
             using var device = FakeO3.PlugHid("4D 41 00 04 0C 91 01 2F");
-            using var o3 = Connected(device);
+            using var o3 = TestO3.ConnectedHid();
 
             Command reply = o3.SendMessage(SendMessage.ToCommand.timeRead());
 
@@ -100,7 +93,7 @@ namespace Tests
         public void UnpluggingRaisesOnDisConnected()
         {
             var device = FakeO3.PlugHid();
-            using var o3 = Connected(device);
+            using var o3 = TestO3.ConnectedHid();
             int disconnected = 0;
             o3.OnDisConnected += () => disconnected++;
 

@@ -29,6 +29,14 @@ namespace Tests
 
         public static WBP_O3.WBP_O3 Ble() => Create(ble: true);
 
+        /// <summary>A HID WBP_O3 that has found the plugged device.</summary>
+        public static WBP_O3.WBP_O3 ConnectedHid()
+        {
+            var o3 = Hid();
+            Assert.True(Within(() => o3.Connected));
+            return o3;
+        }
+
         static WBP_O3.WBP_O3 Create(bool ble)
         {
             var o3 = (WBP_O3.WBP_O3)RuntimeHelpers.GetUninitializedObject(typeof(WBP_O3.WBP_O3));
