@@ -681,7 +681,7 @@ namespace WBP_O3_API_Demo
                     }
                     break;
                 case BLEAction.Disconnect:
-                    if (o3.ConnectionType == global::Connection.Enum.ConnectionType.BLE)
+                    if (o3.ConnectionType == (byte)global::Connection.Enum.ConnectionType.BLE)
                     {
                         if (o3 != null)
                         {
