@@ -80,10 +80,12 @@ namespace Bluetooth.GATT
             }
         }
 
+        /// <summary>
+        /// The wait handle is left to the collector: the keep-alive loop may still be waiting on it.
+        /// </summary>
         public void Dispose()
         {
             BleRadio.Changed -= Radio_Changed;
-            connected.Dispose();
         }
     }
 }
