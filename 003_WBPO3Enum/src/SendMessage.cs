@@ -1,7 +1,6 @@
 using Connection.Class;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace WBP_O3
@@ -20,7 +19,7 @@ namespace WBP_O3
                 int length = 1 + data.Length + 2;
                 List<byte> frame = new List<byte> { 0x4D, 0xFF, (byte)(length >> 8), (byte)length, (byte)command };
                 frame.AddRange(data);
-                int sum = frame.Sum(x => x);
+                int sum = WBP_O3.Checksum(frame);
                 frame.Add((byte)(sum >> 8));
                 frame.Add((byte)sum);
                 return new Message((byte)command, frame.ToArray());

@@ -75,8 +75,7 @@ namespace WBP_O3
             }
             byte[] frame = messageReceiced.Take(messageLength).ToArray();
             messageReceiced.Clear();
-            int sum = frame.Take(messageLength - 2).Sum(x => x) & 0xFFFF;
-            if (sum != (frame[messageLength - 2] << 8 | frame[messageLength - 1]))
+            if (Checksum(frame.Take(messageLength - 2)) != UInt16(frame, messageLength - 2))
             {
                 return;
             }
@@ -208,6 +207,11 @@ namespace WBP_O3
             }
             return result;
         }
+
+        /// <summary>
+        /// The frame checksum: the sum of the bytes, kept to 16 bits.
+        /// </summary>
+        internal static int Checksum(IEnumerable<byte> bytes) => bytes.Sum(x => x) & 0xFFFF;
 
         private static int UInt16(byte[] data, int index) => data[index] << 8 | data[index + 1];
 
