@@ -10,8 +10,8 @@ namespace Bluetooth.GATT
     public class BleDevice : Schema.WatcherDevice
     {
         internal Func<byte[], IEnumerable<byte[]>> Answer { get; set; }
-        public ulong Address { get; set; }
-        public int SignalStrength { get; set; } = -60;
+        public ulong Address { get; internal set; }
+        public int SignalStrength { get; internal set; } = -60;
     }
 
     internal enum RadioChange { Added, Removed, Updated }
