@@ -29,15 +29,19 @@ namespace Tests
 
         public static WBP_O3.WBP_O3 Ble() => Create(ble: true);
 
-        /// <summary>A HID WBP_O3 that has found the plugged device.</summary>
+        /// <summary>
+        /// A HID WBP_O3 that has raised OnConnected for the plugged device, as a caller waits for
+        /// it (Connected turns true before WaitConnect subscribes to the device's reports).
+        /// </summary>
         public static WBP_O3.WBP_O3 ConnectedHid()
         {
-            var o3 = Hid();
-            Assert.True(Within(() => o3.Connected));
+            var connected = new ManualResetEventSlim(false);
+            var o3 = Create(ble: false, o => o.OnConnected += connected.Set);
+            Assert.True(connected.Wait(3000));
             return o3;
         }
 
-        static WBP_O3.WBP_O3 Create(bool ble)
+        static WBP_O3.WBP_O3 Create(bool ble, Action<WBP_O3.WBP_O3> subscribe = null)
         {
             var o3 = (WBP_O3.WBP_O3)RuntimeHelpers.GetUninitializedObject(typeof(WBP_O3.WBP_O3));
             Set(o3, "messageReceiced", new List<byte>());
@@ -49,6 +53,7 @@ namespace Tests
             Set(o3, "ConnectionKeep", new ConnectionKeep(TimeSpan.MaxValue, null));
             Set(o3, "LastCommandSend", new Stopwatch());
             Get<Stopwatch>(o3, "Stopwatch").Start();
+            subscribe?.Invoke(o3);
             if (ble)
             {
                 Set(o3, "ConnectionType", (byte)1);
