@@ -43,7 +43,7 @@ namespace Tests
             BleRadio.Plug("band", "Other band", _ => Array.Empty<byte[]>());
             try
             {
-                BLE_Scanner.InitScan(new List<string> { "WatchBP O3" }, 50);
+                BLE_Scanner.InitScan(new List<string> { "WBP O3" }, 50);
                 var device = FakeO3.PlugBle("scan-1");
                 BLE_Scanner.StartScan();
                 Assert.Equal(new[] { "scan-1" }, added);
@@ -51,7 +51,7 @@ namespace Tests
 
                 await PairingHelper.PairDeviceAsync("scan-1");
                 await PairingHelper.UnpairDeviceAsync("scan-1");
-                Assert.Equal(new[] { "WatchBP O3 scan-1", "WatchBP O3 scan-1" }, updated);
+                Assert.Equal(new[] { "WBP O3 scan-1", "WBP O3 scan-1" }, updated);
                 Assert.True(TestO3.Within(() => { lock (strengths) return strengths.Count > 0; }));
                 Assert.Single(strengths[0]);
 

@@ -140,9 +140,9 @@ namespace Tests
         [Fact]
         public void BluetoothNameReadGivesTheText()
         {
-            var (reply, _) = Exchange(SendMessage.ToCommand.bluetoothnameRead(), "4D 41 00 12 13 57 61 74 63 68 42 50 20 4F 33 20 31 32 33 34 04 C8");
+            var (reply, _) = Exchange(SendMessage.ToCommand.bluetoothnameRead(), "4D 41 00 0E 13 57 42 50 20 4F 33 20 31 32 33 34 03 24");
 
-            Assert.Equal("WatchBP O3 1234", reply.Data);
+            Assert.Equal("WBP O3 1234", reply.Data);
         }
 
         [Fact]

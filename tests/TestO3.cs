@@ -115,7 +115,7 @@ namespace Tests
         public static FakeO3 PlugBle(string id, params string[] reply)
         {
             var o3 = new FakeO3(false, id, reply);
-            BleRadio.Plug(id, "WatchBP O3 " + id, o3.Answer);
+            BleRadio.Plug(id, "WBP O3 " + id, o3.Answer);
             return o3;
         }
 

@@ -9,13 +9,13 @@ using System.Threading.Tasks;
 namespace WBP_O3
 {
     /// <summary>
-    /// The WatchBP O3 on a Connection: its identifiers, its frame format and its reply parsing.
+    /// The O3 on a Connection: its identifiers, its frame format and its reply parsing.
     /// </summary>
     public class WBP_O3 : Connection.Connection
     {
         #region Variable
         private static readonly Variable variable = new Variable(Connection.Enum.BaudRate._115200, 0x10C4, 0xEA80,
-            new Variable.BLE_Information("WatchBP O3", "65520", "65521", "65522"));
+            new Variable.BLE_Information("WBP O3", "65520", "65521", "65522"));
         public override Variable Variable => variable;
         #endregion
 
