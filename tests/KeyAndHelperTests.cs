@@ -24,7 +24,7 @@ namespace Tests
             Assert.Equal("", GlobalFunction.ByteToHexString(null, ","));
 
             Assert.Equal(2, GlobalFunction.SearchArrayByArray(new byte[] { 1, 2, 3, 4 }, new byte[] { 3, 4 }));
-            Assert.Equal(0, GlobalFunction.SearchArrayByArray(new byte[] { 1, 2, 3, 4 }, new byte[] { 9 }));
+            Assert.Equal(-1, GlobalFunction.SearchArrayByArray(new byte[] { 1, 2, 3, 4 }, new byte[] { 9 }));
 
             var ascii = new List<byte>(System.Text.Encoding.ASCII.GetBytes("x1FErZZ"));
             Assert.Equal(31, GlobalFunction.TwoByte_ToASCII_As_HEX_To_Int(ascii, 1));

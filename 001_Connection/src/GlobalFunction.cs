@@ -51,18 +51,17 @@ namespace Connection
         }
         /// <summary>
         /// Searches by hex text: each byte takes 3 characters ("XX,"), so the character index
-        /// divided by 3 is the byte index. A miss (-1) becomes 0 after the division, the same as a
-        /// match at the start.
+        /// divided by 3 is the byte index. A miss gives -1.
         /// </summary>
         public static int SearchArrayByArray(byte[] bigarray, byte[] littlearray)
         {
             string BigArrayMD = GlobalFunction.ByteToHexString(bigarray, ",");
             string SmallArrayMD = GlobalFunction.ByteToHexString(littlearray, ",");
             int index = BigArrayMD.IndexOf(SmallArrayMD);
-            if (index != 0)
+            if (index != -1)
                 return index / 3;
             else
-                return 0;
+                return -1;
         }
         /// <summary>
         /// Reads two ASCII hex digits: "1F" gives 31; the text "Er" gives -1; any other non-hex
