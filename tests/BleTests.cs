@@ -118,20 +118,38 @@ namespace Tests
         }
 
         [Fact]
-        public async Task KeepAliveReadsTheTimeAfterAnIdlePeriod()
+        public async Task KeepAliveReadsTheTimeAfterAnIdlePeriodUntilDisposed()
         {
             using var device = FakeO3.PlugBle("keep-1", TimeReply);
             using var o3 = await Connected("keep-1");
             // InitBLE's keep-alive method with a short period, so the test need not idle 10 s.
             var keep = TestO3.Get<ConnectionKeep>(o3, "ConnectionKeep");
             Assert.NotNull(keep.KeepConnectMethod);
-            TestO3.Set(o3, "ConnectionKeep", new ConnectionKeep(TimeSpan.FromMilliseconds(200), keep.KeepConnectMethod));
+            int pings = 0;
+            TestO3.Set(o3, "ConnectionKeep", new ConnectionKeep(TimeSpan.FromMilliseconds(200), () => { pings++; return keep.KeepConnectMethod(); }));
             TestO3.Call(o3, "KeepConnect");
 
             Assert.Empty(device.Requests);
             await o3.SendMessageAsync(SendMessage.ToCommand.timeRead());
             Assert.True(TestO3.Within(() => device.Requests.Count >= 2));
             Assert.Equal(TestO3.Hex("4D FF 00 03 0C 01 5B"), device.Requests[1]);
+
+            o3.Dispose();
+            await Task.Delay(500);
+            int afterDispose = pings;
+            await Task.Delay(600);
+            Assert.Equal(afterDispose, pings);
+        }
+
+        [Fact]
+        public void KeepAliveWithTheDefaultSettingsEndsAtOnce()
+        {
+            using var o3 = TestO3.Ble();
+            // The base class's default: an infinite period and no method, as when InitBLE is not
+            // overridden.
+            TestO3.Set(o3, "ConnectionKeep", new ConnectionKeep(TimeSpan.MaxValue, null));
+
+            TestO3.Call(o3, "KeepConnect");
         }
 
         [Fact]

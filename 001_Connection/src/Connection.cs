@@ -90,8 +90,8 @@ namespace Connection
         private Stopwatch Stopwatch { get; set; } = new Stopwatch();
         private bool IsCommunication { get; set; } = false;
         /// <summary>
-        /// Default has an infinite period and no method, so the keep-alive loop does nothing useful
-        /// until a subclass replaces it in InitBLE.
+        /// Default has an infinite period and no method, so the keep-alive loop ends at once
+        /// unless a subclass replaces it in InitBLE.
         /// </summary>
         protected ConnectionKeep ConnectionKeep { get; set; } = new ConnectionKeep(TimeSpan.MaxValue, null);
 
@@ -164,15 +164,16 @@ namespace Connection
 
         }
         /// <summary>
-        /// async void: exceptions from the keep-alive method are not observed by any caller.
+        /// async void: exceptions from the keep-alive method are not observed by any caller. Runs
+        /// until Dispose.
         /// </summary>
         private async void KeepConnect()
         {
-            if (ConnectionKeep == null)
+            if (ConnectionKeep?.KeepConnectMethod == null)
             {
                 return;
             }
-            while (true)
+            while (!CancellationTokenSource.IsCancellationRequested)
             {
                 // A keep-alive is sent only after a full idle period with no send and no request
                 // in progress, so it never interleaves with a command.
@@ -337,10 +338,11 @@ namespace Connection
         #region Func
         /// <summary>
         /// Cancellation and the event set come before disposal so WaitConnect wakes and leaves its
-        /// loop.
+        /// loop. A second call does nothing.
         /// </summary>
         public void Dispose()
         {
+            if (CancellationTokenSource.IsCancellationRequested) { return; }
             CancellationTokenSource?.Cancel();
             ManualResetEventSlim?.Set();
             CancellationTokenSource.Dispose();
