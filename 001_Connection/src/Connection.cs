@@ -77,13 +77,12 @@ namespace Connection
         {
             get
             {
-                // Only the transport matching ConnectionType is read; the other field can be null
-                // here.
+                // Only the transport matching ConnectionType is read; null while it has no device.
                 if (ConnectionType == 0)
                 {
-                    return hidDevice.DevicePath;
+                    return hidDevice?.DevicePath;
                 }
-                return dataMonitor.DeviceID;
+                return dataMonitor?.DeviceID;
             }
         }
         public byte ConnectionType { get; private set; } = 0;
@@ -284,7 +283,7 @@ namespace Connection
         }
         /// <summary>
         /// Unsubscribes before disposal so a disposed device cannot call back; the monitor is
-        /// dropped so the next ConnectWithBLE builds a new one.
+        /// disposed and dropped so the next ConnectWithBLE builds a new one.
         /// </summary>
         protected virtual async void Device_OnDisConnected()
         {
@@ -306,6 +305,7 @@ namespace Connection
                     await dataMonitor.DisconnectAsync(true);
                 }
                 catch { }
+                dataMonitor?.Dispose();
                 dataMonitor = null;
             }
             OnDisConnected?.Invoke();
