@@ -433,8 +433,13 @@ namespace WBP_O3_API_Demo
         /// </summary>
         void PrintAllProperties(object obj, bool append = false)
         {
-            // The builder is a shared field that is cleared at the start of every call, including
-            // recursive calls made from PrintAllPropertiesToTemp.
+            if (!append)
+            {
+                Extention.Clear(richTextBox1);
+            }
+            // The builder is a shared field. A recursive call from PrintAllPropertiesToTemp starts
+            // with it empty, as the caller writes its pending lines to the box first, and every
+            // call empties it again once its text is in the box.
             sb.Clear();
 
             if (obj is IList)
@@ -450,11 +455,8 @@ namespace WBP_O3_API_Demo
                 PrintAllPropertiesToTemp(obj, true);
             }
 
-            if (!append)
-            {
-                Extention.Clear(richTextBox1);
-            }
             richTextBox1.AppendText(sb.ToString());
+            sb.Clear();
         }
 
         /// <summary>
@@ -549,6 +551,9 @@ namespace WBP_O3_API_Demo
                 //IList
                 if (value is IList && !doAppened)
                 {
+                    // The lines before this one go to the box ahead of the nested text.
+                    richTextBox1.AppendText(sb.ToString());
+                    sb.Clear();
                     richTextBox1.AppendText(IntToSpace(縮排) + string.Format("{0}:\r\n", name));
 
                     // The indent rises before the items and falls after them, so the following
@@ -565,6 +570,8 @@ namespace WBP_O3_API_Demo
                 //class
                 else if (item.PropertyType.IsClass && !doAppened)
                 {
+                    richTextBox1.AppendText(sb.ToString());
+                    sb.Clear();
                     richTextBox1.AppendText(IntToSpace(縮排)+ string.Format("{0}:\r\n", name));
                     縮排 += 2;
                     PrintAllProperties(value, true);
