@@ -269,20 +269,30 @@ namespace WBP_O3_API_Demo
                     break;
                 case 6:
                     //寫ABPM設定資料
-                    D.Setting_ABPM wax = new D.Setting_ABPM
+                    D.Setting_ABPM wax;
+                    try
                     {
-                        ABPMStart_1 = int.Parse(textBox1.Text),
-                        ABPMEnd_1= int.Parse(textBox2.Text),
-                        ABPMInt_1 = int.Parse(textBox3.Text),
-                        ABPMInt_2 = int.Parse(textBox4.Text),
-                        CBP_zone1_meas_off = comboBox4.SelectedIndex == 1,
-                        CBP_zone2_meas_off = comboBox5.SelectedIndex == 1,
-                        CBPInt_1 = int.Parse(textBox5.Text),
-                        CBPInt_2 = int.Parse(textBox6.Text),
-                        HI_infPressure = int.Parse(textBox7.Text),
-                        SW_checkhide = comboBox6.SelectedIndex == 1,
-                        SW_SEL_silent = comboBox7.SelectedIndex == 1
-                    };
+                        wax = new D.Setting_ABPM
+                        {
+                            ABPMStart_1 = int.Parse(textBox1.Text),
+                            ABPMEnd_1= int.Parse(textBox2.Text),
+                            ABPMInt_1 = int.Parse(textBox3.Text),
+                            ABPMInt_2 = int.Parse(textBox4.Text),
+                            CBP_zone1_meas_off = comboBox4.SelectedIndex == 1,
+                            CBP_zone2_meas_off = comboBox5.SelectedIndex == 1,
+                            CBPInt_1 = int.Parse(textBox5.Text),
+                            CBPInt_2 = int.Parse(textBox6.Text),
+                            HI_infPressure = int.Parse(textBox7.Text),
+                            SW_checkhide = comboBox6.SelectedIndex == 1,
+                            SW_SEL_silent = comboBox7.SelectedIndex == 1
+                        };
+                    }
+                    catch (Exception ex)
+                    {
+                        // A setting box is empty or does not hold a whole number; nothing is sent.
+                        Extention.SetText(richTextBox1, ex.Message);
+                        return;
+                    }
 
                     // The settings are printed before sending, and then appended to. A NACK or
                     // missing reply later overwrites this text.
